@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Configuration;
 using System.IO;
 using System.Diagnostics;
 using System.Linq;
@@ -14,9 +17,13 @@ using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using System.Resources;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using Renci.SshNet;
+using Renci.SshNet.Sftp;
+using Microsoft.Win32;
+using System.Threading.Tasks;
+using System.Windows.Data;
+using System.Xml.Serialization;
+using System.ComponentModel.DataAnnotations;
 using System.Windows.Media.Effects;
 
 namespace PhotoCenter
@@ -26,6 +33,51 @@ namespace PhotoCenter
     /// </summary>
     public partial class MainWindow : Window
     {
+        public ObservableCollection<ImageData> m_ImageList = new ObservableCollection<ImageData>();   // die Auftragszeilen
+        private int m_nID = 0;                                  // die im Warenkorb gewählte Zeile
+        private bool m_bUploadRunning = false;
+        private volatile bool m_bCancelUpload = false;          // wird vom Upload-Thread gelesen
+        private bool m_bHandleSelectionChangedWarenkorb = true;
+        private bool m_bMainTabControl_Item_Changed = false;
+        private bool m_bTabItemsShowAll = false;
+        // Stays false until a basket line is selected: the sliders' ValueChanged fires while the
+        // XAML loads, and SetVerschnitt reads m_ImageList[m_nID].
+        private bool m_bUpdateWarenkorb = false;
+        private string m_strConnectionGroupName = "";
+        private string m_strOrderID = "";
+
+        private List<MyPrice> m_PriceList = new List<MyPrice>();
+        private Customer m_Customer = new Customer("", "", "");
+        private Dialog3DFormat m_Dialog3DFormat = new Dialog3DFormat();
+        // PLZ properties of Customer for the countries of ComboCountry, in its order
+        private static readonly string[] m_strPLZCountry = { "", "_AUT", "_SWE", "_NLD" };
+
+        public MainWindow()
+        {
+            InitializeComponent();
+
+            // Preisliste: eine Zeile "Format:Preis" je Format
+            foreach (string strLine in File.ReadAllLines(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Preise.txt")))
+            {
+                MyPrice price = new MyPrice();
+                price.SetPrice(strLine);
+                m_PriceList.Add(price);
+            }
+            ComboFormat.ItemsSource = m_PriceList.Select(price => price.GetFormat()).ToList();
+            ComboFormatWarenkorb.ItemsSource = m_PriceList.Select(price => price.GetFormat()).ToList();
+            ComboFormat.SelectedIndex = 0;
+
+            ListWarenkorb.ItemsSource = m_ImageList;
+            PanelAnschrift.DataContext = m_Customer;
+            ComboCountry.SelectedIndex = 0;
+            m_Dialog3DFormat.Closed += Dialog3DFormat_Closed;
+            Storyboard.SetTarget((Storyboard)FindResource("Story_BlurEffektImpressum"), GridImpressum);
+
+            TextServer.Text = ConfigurationManager.AppSettings["SftpHost"];
+            TextPort.Text = ConfigurationManager.AppSettings["SftpPort"];
+            TextVersionInfo.Text = "PhotoCenter " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+        }
+
         // Upload abbrechen...
         private void CancelOrder()
         {
@@ -49,7 +101,7 @@ namespace PhotoCenter
             // cancelling.
             TabItem_Auswahl.IsEnabled = TabItem_Anschrift.IsEnabled = true;
             TabItem_More.IsEnabled = TabItem_Help.IsEnabled = TabWiderruf.IsEnabled = TabAGB.IsEnabled = TabDatenschutz.IsEnabled = TabKontakt.IsEnabled = TabImpressum.IsEnabled = true;
-            TabItem_Order.IsEnabled = true;
+            TabItem_Order.IsEnabled = TabItem_Warenkorb.IsEnabled = true;
         }
 
         /// <summary>
@@ -566,6 +618,397 @@ namespace PhotoCenter
             if (nNr < 1000) str = "0" + str;
 
             return str;
+        }
+
+        private void ButtonAddImages_Click(object sender, RoutedEventArgs e)
+        {
+            OpenFileDialog openFileDlg = new OpenFileDialog();
+            openFileDlg.Multiselect = true;
+            openFileDlg.Filter =
+            "Bilddateien (*.jpg;*.jpeg;*.png;*.bmp;*.tif;*.tiff)|*.jpg;*.jpeg;*.png;*.bmp;*.tif;*.tiff";
+            if (openFileDlg.ShowDialog().Value)
+            {
+                foreach (string strFile in openFileDlg.FileNames) AddImage(strFile, null, false);
+            }
+        }
+
+        private void ButtonAdd3DImage_Click(object sender, RoutedEventArgs e)
+        {
+            m_Dialog3DFormat.SetCheck();
+            m_Dialog3DFormat.Show();
+        }
+
+        private void Dialog3DFormat_Closed(object sender, EventArgs e)
+        {
+            if (m_Dialog3DFormat.DialogResult != true) return;
+
+            if (m_Dialog3DFormat.m_nFormat == 0)
+            {
+                // MPO: eine Datei mit beiden Bildern
+                OpenFileDialog openFileDlg = new OpenFileDialog();
+                openFileDlg.Filter = "MPO-Dateien (*.mpo)|*.mpo";
+                if (openFileDlg.ShowDialog().Value) AddImage(openFileDlg.FileName, null, true);
+            }
+            else AddImage(m_Dialog3DFormat.m_theFileLeft, m_Dialog3DFormat.m_theFileRight, true);
+        }
+
+        // Neue Auftragszeile mit dem Format und Papier der Bildauswahl
+        private void AddImage(string strFile, string strFileRight, bool bPrint3D)
+        {
+            try
+            {
+                ImageData image = new ImageData();
+                image.ID = m_ImageList.Count;
+                image.Filename = System.IO.Path.GetFileName(strFile);
+                image.FileFullname = strFile;
+                image.FileFullnameRight = strFileRight;
+                image.Print3D = bPrint3D;
+                image.Count = 1;
+                image.Size = (string)ComboFormat.SelectedItem;
+                image.Paper = (string)ComboPaper.SelectedItem;
+                using (FileStream stream = new FileStream(strFile, FileMode.Open, FileAccess.Read))
+                {
+                    BitmapFrame frame = BitmapDecoder.Create(stream, BitmapCreateOptions.DelayCreation, BitmapCacheOption.None).Frames[0];
+                    image.ImageSize = new Size(frame.PixelWidth, frame.PixelHeight);
+
+                    // OnLoad decodes the thumbnail inside EndInit, so the file is not kept locked.
+                    stream.Position = 0;
+                    var preview = new BitmapImage();
+                    preview.BeginInit();
+                    preview.DecodePixelWidth = 120;
+                    preview.CacheOption = BitmapCacheOption.OnLoad;
+                    preview.StreamSource = stream;
+                    preview.EndInit();
+                    image.PreviewImage = preview;
+                }
+                image.RatioExact = Math.Max(image.ImageSize.Width, image.ImageSize.Height) / Math.Min(image.ImageSize.Width, image.ImageSize.Height);
+                SetFormat(image);
+                m_ImageList.Add(image);
+            }
+            catch (Exception ex)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show(Application.Current.MainWindow, "Ausnahme in AddImage:\n" + ex.Message + "\nDatei: " + strFile);
+            }
+        }
+
+        // Format "10x15" (cm) => SizeExact 150 x 100 (mm), die längere Seite zuerst
+        private void SetFormat(ImageData image)
+        {
+            double[] cm = image.Size.Split('x').Select(strSide => double.Parse(strSide, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            image.SizeExact = new Size(Math.Max(cm[0], cm[1]) * 10, Math.Min(cm[0], cm[1]) * 10);
+            image.IsCroppingPossible = image.RatioExact != image.SizeExact.Width / image.SizeExact.Height;
+        }
+
+        private void UpdatePriceOverview()
+        {
+            decimal dSumme = 0;
+            foreach (ImageData image in m_ImageList)
+            {
+                decimal dPrice = m_PriceList.First(price => price.GetFormat() == image.Size).GetPrice();
+                image.strPrice_einzel = dPrice.ToString("0.00") + " €";
+                image.Price = image.Count * dPrice;
+                image.strPrice = image.Price.ToString("0.00") + " €";
+                dSumme += image.Price;
+            }
+            TextSumme.Text = "Summe: " + dSumme.ToString("0.00") + " €";
+        }
+
+        private void ListWarenkorb_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (ListWarenkorb.SelectedIndex < 0) return;
+
+            // Den Editor laden, ohne dass seine Handler oder die Preisübersicht laufen
+            m_bUpdateWarenkorb = false;
+            m_bHandleSelectionChangedWarenkorb = false;
+            m_nID = ListWarenkorb.SelectedIndex;
+            ImageData image = m_ImageList[m_nID];
+            TextCount.Text = image.Count.ToString();
+            ComboFormatWarenkorb.SelectedItem = image.Size;
+            ComboPaperWarenkorb.SelectedItem = image.Paper;
+            CheckBoxBorder.IsChecked = image.Border;
+            CheckBoxGreyScale.IsChecked = image.GreyScale;
+            CheckBoxSepia.IsChecked = image.Sepia;
+            SliderImageSectionH.Value = image.SectionPosition.X;
+            SliderImageSectionV.Value = image.SectionPosition.Y;
+            m_bHandleSelectionChangedWarenkorb = true;
+            PanelEditor.IsEnabled = true;
+
+            SetAusschnittRects();
+            m_bUpdateWarenkorb = true;
+            SetVerschnitt();
+        }
+
+        private void EditorWarenkorb_Changed(object sender, RoutedEventArgs e)
+        {
+            if (!m_bUpdateWarenkorb) return;
+
+            ImageData image = m_ImageList[m_nID];
+            int nCount;
+            if (int.TryParse(TextCount.Text, out nCount) && nCount > 0) image.Count = nCount;
+            image.Size = (string)ComboFormatWarenkorb.SelectedItem;
+            image.Paper = (string)ComboPaperWarenkorb.SelectedItem;
+            image.Border = CheckBoxBorder.IsChecked.Value;
+            image.GreyScale = CheckBoxGreyScale.IsChecked.Value;
+            image.Sepia = CheckBoxSepia.IsChecked.Value;
+            SetFormat(image);
+
+            SetAusschnittRects();
+            SetVerschnitt();
+            UpdatePriceOverview();
+        }
+
+        // RectVerschnitt: das ganze Bild; RectAusschnitt: der Druck (ohne Rand) in derselben Lage,
+        // in RectVerschnitt eingepasst und mittig. SetVerschnitt verschiebt ihn dann per Slider.
+        private void SetAusschnittRects()
+        {
+            ImageData image = m_ImageList[m_nID];
+            double factor = 240 / Math.Max(image.ImageSize.Width, image.ImageSize.Height);
+            RectVerschnitt.Width = image.ImageSize.Width * factor;
+            RectVerschnitt.Height = image.ImageSize.Height * factor;
+            RectVerschnitt.Fill = new ImageBrush(image.PreviewImage);
+
+            double width = image.SizeExact.Width;       // die längere Seite
+            double height = image.SizeExact.Height;
+            if (image.Border)
+            {
+                width -= 8;
+                height -= 8;
+            }
+            if (image.ImageSize.Width < image.ImageSize.Height)
+            {
+                double portrait = width;
+                width = height;
+                height = portrait;
+            }
+            factor = Math.Min(RectVerschnitt.Width / width, RectVerschnitt.Height / height);
+            RectAusschnitt.Width = RectPrintPreview.Width = width * factor;
+            RectAusschnitt.Height = RectPrintPreview.Height = height * factor;
+            Canvas.SetLeft(RectAusschnitt, (RectVerschnitt.Width - RectAusschnitt.Width) / 2);
+            Canvas.SetTop(RectAusschnitt, (RectVerschnitt.Height - RectAusschnitt.Height) / 2);
+        }
+
+        // Die Postleitzahl folgt dem gewählten Land
+        private void ComboCountry_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            string strCountry = m_strPLZCountry[ComboCountry.SelectedIndex];
+            TextPLZ.SetBinding(TextBox.TextProperty, new Binding("PLZ" + strCountry) { ValidatesOnExceptions = true });
+            TextPLZLief.SetBinding(TextBox.TextProperty, new Binding("PLZLief" + strCountry) { ValidatesOnExceptions = true });
+        }
+
+        private void CheckOrderData()
+        {
+            List<string> missing = new List<string>();
+            if (m_ImageList.Count == 0) missing.Add("Der Warenkorb ist leer.");
+
+            // Customer keeps rejected values out, so its held values are checked against the
+            // properties' own attributes: a field left empty or never set is null.
+            string strCountry = m_strPLZCountry[ComboCountry.SelectedIndex];
+            string[] strFields = { "FirstName", "LastName", "Street", "StreetNr", "PLZ" + strCountry, "Ort", "Mail" };
+            string[] strLabels = { "Vorname", "Nachname", "Straße", "Hausnummer", "PLZ", "Ort", "E-Mail" };
+            List<Tuple<string, string>> fields = strFields.Zip(strLabels, Tuple.Create).ToList();
+            if (CheckBoxLieferanschrift.IsChecked.Value)
+            {
+                string[] strFieldsLief = { "FirstNameLief", "LastNameLief", "StreetLief", "StreetNrLief", "PLZLief" + strCountry, "OrtLief" };
+                fields.AddRange(strFieldsLief.Zip(strLabels, (strField, strLabel) => Tuple.Create(strField, strLabel + " (Lieferanschrift)")));
+            }
+            foreach (Tuple<string, string> field in fields)
+            {
+                var results = new List<System.ComponentModel.DataAnnotations.ValidationResult>();
+                object value = typeof(Customer).GetProperty(field.Item1).GetValue(m_Customer);
+                if (!Validator.TryValidateProperty(value, new ValidationContext(m_Customer) { MemberName = field.Item1 }, results))
+                    missing.Add(field.Item2 + ": " + results[0].ErrorMessage);
+            }
+
+            if (!CheckBoxAGB.IsChecked.Value) missing.Add("Bitte akzeptieren Sie im Warenkorb die AGB und die Widerrufsbelehrung.");
+
+            TextOrderCheck.Text = string.Join("\n", missing);
+            ButtonBestellen.Visibility = ButtonOrderSaveLocal.Visibility = missing.Count == 0 ? Visibility.Visible : Visibility.Hidden;
+        }
+
+        /// <summary>
+        /// One file of the order folder: a picture read from SourceFile, or the XML or text file
+        /// held in Data. Line is set on the last file of an order line, which is then Uploaded.
+        /// </summary>
+        private class OrderFile
+        {
+            public string Name, SourceFile;
+            public byte[] Data;
+            public ImageData Line;
+
+            public Stream Open()
+            {
+                return SourceFile != null ? (Stream)File.OpenRead(SourceFile) : new MemoryStream(Data);
+            }
+        }
+
+        // Die Dateien des Auftrags, für den Upload und für das Speichern im Ordner
+        private List<OrderFile> GetOrderFiles()
+        {
+            UpdatePriceOverview();
+            List<OrderFile> files = new List<OrderFile>();
+            foreach (ImageData image in m_ImageList)
+            {
+                string strPrefix = AddNulls(image.ID + 1) + "_" + (image.Print3D ? "&d&" : "");
+                files.Add(new OrderFile { Name = strPrefix + UmlauteErsetzen(image.Filename), SourceFile = image.FileFullname, Line = image });
+                if (image.FileFullnameRight != null)
+                {
+                    files[files.Count - 1].Line = null;
+                    files.Add(new OrderFile { Name = strPrefix + UmlauteErsetzen(System.IO.Path.GetFileName(image.FileFullnameRight)), SourceFile = image.FileFullnameRight, Line = image });
+                }
+            }
+
+            using (MemoryStream stream = new MemoryStream())
+            {
+                new XmlSerializer(typeof(ObservableCollection<ImageData>)).Serialize(stream, m_ImageList);
+                files.Add(new OrderFile { Name = m_strOrderID + ".xml", Data = stream.ToArray() });
+            }
+
+            Customer c = m_Customer;
+            string strText = "Auftrag " + m_strOrderID + "\r\n" + c.FirstName + " " + c.LastName + "\r\n" + c.Zusatz + "\r\n" +
+                c.Street + " " + c.StreetNr + "\r\n" + c.PLZ + " " + c.Ort + "\r\n" + ComboCountry.SelectedItem + "\r\n" + c.Mail + "\r\n";
+            if (CheckBoxLieferanschrift.IsChecked.Value)
+                strText += "Lieferanschrift:\r\n" + c.FirstNameLief + " " + c.LastNameLief + "\r\n" + c.ZusatzLief + "\r\n" +
+                    c.StreetLief + " " + c.StreetNrLief + "\r\n" + c.PLZLief + " " + c.OrtLief + "\r\n";
+            strText += "Summe: " + m_ImageList.Sum(image => image.Price).ToString("0.00") + " €\r\n";
+            files.Add(new OrderFile { Name = m_strOrderID + ".txt", Data = System.Text.Encoding.UTF8.GetBytes(strText) });
+            return files;
+        }
+
+        private void SetTabsEnabled(bool bEnabled)
+        {
+            TabItem_Auswahl.IsEnabled = TabItem_Anschrift.IsEnabled = TabItem_Warenkorb.IsEnabled = TabItem_Order.IsEnabled = bEnabled;
+            TabItem_More.IsEnabled = TabItem_Help.IsEnabled = TabWiderruf.IsEnabled = TabAGB.IsEnabled = TabDatenschutz.IsEnabled = TabKontakt.IsEnabled = TabImpressum.IsEnabled = bEnabled;
+        }
+
+        private void ButtonBestellen_Click(object sender, RoutedEventArgs e)
+        {
+            m_strOrderID = DateTime.Now.ToString("yyyyMMdd_HHmmss") + "_" + UmlauteErsetzen(m_Customer.LastName);
+            string strHost = TextServer.Text;
+            string strPort = TextPort.Text;
+            m_strConnectionGroupName = ConfigurationManager.AppSettings["SftpUser"] + "@" + strHost + ":" + strPort + ConfigurationManager.AppSettings["SftpFolder"];
+
+            SetTabsEnabled(false);
+            ButtonBestellen.Visibility = ButtonOrderSaveLocal.Visibility = ButtonNeueBestellung.Visibility = Visibility.Hidden;
+            ExpanderUploadOptions.Visibility = Visibility.Collapsed;
+            Grid_UploadInfo.Visibility = ButtonBestellenAbbrechen.Visibility = Visibility.Visible;
+            PanelUploadInfo.Children.Clear();
+            m_bUploadRunning = true;
+            m_bCancelUpload = false;
+
+            List<OrderFile> files = GetOrderFiles();
+            Task.Run(() => UploadOrder(files, strHost, strPort));
+        }
+
+        // Läuft im Hintergrund; die Anzeige wird über den Dispatcher aktualisiert
+        private void UploadOrder(List<OrderFile> files, string strHost, string strPort)
+        {
+            try
+            {
+                Dispatcher.Invoke(() => AddUploadInfo("Verbinde mit " + m_strConnectionGroupName));
+                using (SftpClient client = new SftpClient(strHost, int.Parse(strPort), ConfigurationManager.AppSettings["SftpUser"], ConfigurationManager.AppSettings["SftpPassword"]))
+                {
+                    client.Connect();
+                    string strFolder = ConfigurationManager.AppSettings["SftpFolder"].TrimEnd('/') + "/" + m_strOrderID;
+                    client.CreateDirectory(strFolder);
+                    Dispatcher.Invoke(() => AddUploadInfo("Ordner " + strFolder + " angelegt", 1));
+
+                    foreach (OrderFile file in files)
+                    {
+                        if (m_bCancelUpload) break;
+                        Dispatcher.Invoke(() =>
+                        {
+                            UploadInfoFile.Text = file.Name;
+                            ProgressUpload.Value = 0;
+                            AddUploadInfo("Übertrage " + file.Name);
+                        });
+                        using (Stream stream = file.Open())
+                        {
+                            double length = Math.Max(stream.Length, 1);
+                            var result = (SftpUploadAsyncResult)client.BeginUploadFile(stream, strFolder + "/" + file.Name, null, null,
+                                nBytes => Dispatcher.BeginInvoke(new Action(() => ProgressUpload.Value = 100 * nBytes / length)));
+                            while (!result.AsyncWaitHandle.WaitOne(100))
+                            {
+                                if (m_bCancelUpload) result.IsUploadCanceled = true;
+                            }
+                            client.EndUploadFile(result);
+                        }
+                        if (m_bCancelUpload) break;
+                        Dispatcher.Invoke(() =>
+                        {
+                            if (file.Line != null) file.Line.Uploaded = true;
+                            AddUploadInfo(file.Name + " übertragen", 1);
+                        });
+                    }
+                    client.Disconnect();
+                }
+                Dispatcher.Invoke(() => AddUploadInfo(m_bCancelUpload ? "Übertragung abgebrochen, Verbindung getrennt" : "Bestellung " + m_strOrderID + " übertragen", m_bCancelUpload ? 2 : 1));
+            }
+            catch (Exception ex)
+            {
+                Dispatcher.Invoke(() =>
+                {
+                    AddUploadInfo("Fehler bei der Übertragung: " + ex.Message, 2);
+                    CancelOrder();
+                });
+            }
+            Dispatcher.Invoke(() =>
+            {
+                m_bUploadRunning = false;
+                Grid_UploadInfo.Visibility = ButtonBestellenAbbrechen.Visibility = Visibility.Hidden;
+                ButtonNeueBestellung.Visibility = Visibility.Visible;
+            });
+        }
+
+        private void ButtonBestellenAbbrechen_Click(object sender, RoutedEventArgs e)
+        {
+            CancelOrder();
+        }
+
+        private void ButtonOrderSaveLocal_Click(object sender, RoutedEventArgs e)
+        {
+            System.Windows.Forms.FolderBrowserDialog folderDlg = new System.Windows.Forms.FolderBrowserDialog();
+            if (folderDlg.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
+
+            m_strOrderID = DateTime.Now.ToString("yyyyMMdd_HHmmss") + "_" + UmlauteErsetzen(m_Customer.LastName);
+            string strFolder = System.IO.Path.Combine(folderDlg.SelectedPath, m_strOrderID);
+            m_strConnectionGroupName = strFolder;
+            PanelUploadInfo.Children.Clear();
+            try
+            {
+                Directory.CreateDirectory(strFolder);
+                AddUploadInfo("Ordner " + strFolder + " angelegt", 1);
+                foreach (OrderFile file in GetOrderFiles())
+                {
+                    AddUploadInfo("Speichere " + file.Name);
+                    using (Stream source = file.Open())
+                    using (FileStream target = File.Create(System.IO.Path.Combine(strFolder, file.Name)))
+                    {
+                        source.CopyTo(target);
+                    }
+                    if (file.Line != null) file.Line.Uploaded = true;
+                }
+                AddUploadInfo("Bestellung " + m_strOrderID + " gespeichert", 1);
+                ButtonBestellen.Visibility = ButtonOrderSaveLocal.Visibility = Visibility.Hidden;
+                ButtonNeueBestellung.Visibility = Visibility.Visible;
+            }
+            catch (Exception ex)
+            {
+                AddUploadInfo("Fehler beim Speichern: " + ex.Message, 2);
+            }
+        }
+
+        private void ButtonNeueBestellung_Click(object sender, RoutedEventArgs e)
+        {
+            m_bUpdateWarenkorb = false;
+            m_ImageList.Clear();
+            PanelUploadInfo.Children.Clear();
+            ViewerUploadInfo.Visibility = Visibility.Collapsed;
+            RectVerschnitt.Fill = RectPrintPreview.Fill = null;
+            PanelEditor.IsEnabled = false;
+            ExpanderUploadOptions.Visibility = Visibility.Visible;
+            SetTabsEnabled(true);
+            ButtonNeueBestellung.Visibility = Visibility.Hidden;
+            MainTabControl.SelectedIndex = 0;
         }
     }
 }
