@@ -849,10 +849,9 @@ namespace PhotoCenter
             foreach (ImageData image in m_ImageList)
             {
                 string strPrefix = AddNulls(image.ID + 1) + "_" + (image.Print3D ? "&d&" : "");
-                files.Add(new OrderFile { Name = strPrefix + UmlauteErsetzen(image.Filename), SourceFile = image.FileFullname, Line = image });
+                files.Add(new OrderFile { Name = strPrefix + UmlauteErsetzen(image.Filename), SourceFile = image.FileFullname, Line = image.FileFullnameRight == null ? image : null });
                 if (image.FileFullnameRight != null)
                 {
-                    files[files.Count - 1].Line = null;
                     files.Add(new OrderFile { Name = strPrefix + UmlauteErsetzen(System.IO.Path.GetFileName(image.FileFullnameRight)), SourceFile = image.FileFullnameRight, Line = image });
                 }
             }
