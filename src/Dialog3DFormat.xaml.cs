@@ -62,11 +62,10 @@ namespace PhotoCenter
                 // unchanged.
                 if (openFileDlg.ShowDialog().Value)
                 {
-                    // The path is stored before loading, so if decoding throws, the field keeps
-                    // the new path while the preview keeps the previous image.
-                    m_theFileLeft = openFileDlg.FileName;
+                    // The path is stored only once the image has loaded, so after a failure path
+                    // and preview both keep the previous image.
                     using (FileStream is1 = new FileStream(
-                        m_theFileLeft,
+                        openFileDlg.FileName,
                         FileMode.Open,
                         FileAccess.Read))
                     {
@@ -80,6 +79,7 @@ namespace PhotoCenter
 
                         ImageLeft.Source = image as ImageSource;
                     }
+                    m_theFileLeft = openFileDlg.FileName;
                     UpdateControls();
                 }
             }
@@ -100,11 +100,9 @@ namespace PhotoCenter
                 "Bilddateien (*.jpg;*.jpeg;*.png;*.bmp;*.tif;*.tiff)|*.jpg;*.jpeg;*.png;*.bmp;*.tif;*.tiff";
                 if (openFileDlg.ShowDialog().Value)
                 {
-                    // As on the left side, the path is stored before the image is decoded and may
-                    // not match the preview after a failure.
-                    m_theFileRight = openFileDlg.FileName;
+                    // As on the left side, the path is stored only once the image has loaded.
                     using (FileStream is1 = new FileStream(
-                        m_theFileRight,
+                        openFileDlg.FileName,
                         FileMode.Open,
                         FileAccess.Read))
                     {
@@ -116,6 +114,7 @@ namespace PhotoCenter
 
                         ImageRight.Source = image as ImageSource;
                     }
+                    m_theFileRight = openFileDlg.FileName;
                     UpdateControls();
                 }
             }

@@ -796,13 +796,13 @@ namespace PhotoCenter
             }
 
             /// <summary>
-            /// The pattern also allows one '.' (any character) or ',' between digit groups.
+            /// The pattern also allows one '.' or ',' between digit groups.
             /// StringLength 5 limits the total to exactly 5 characters, so "12345" passes but
             /// "1234" does not.
             /// </summary>
             private string m_PLZ;
             [Required(ErrorMessage = "Eingabe erforderlich")]
-            [RegularExpression("^[0-9]*[0-9](|.[0-9]*[0-9]|,[0-9]*[0-9])?$", ErrorMessage = "nur Ziffern zulässig")]
+            [RegularExpression("^[0-9]*[0-9](|\\.[0-9]*[0-9]|,[0-9]*[0-9])?$", ErrorMessage = "nur Ziffern zulässig")]
             [StringLength(5, ErrorMessage = "5 Zeichen erforderlich", MinimumLength = 5)]
             public string PLZ
             {
@@ -823,7 +823,7 @@ namespace PhotoCenter
             /// "1010" passes PLZ_AUT but would fail PLZ.
             /// </summary>
             [Required(ErrorMessage = "Eingabe erforderlich")]
-            [RegularExpression("^[0-9]*[0-9](|.[0-9]*[0-9]|,[0-9]*[0-9])?$", ErrorMessage = "nur Ziffern zulässig")]
+            [RegularExpression("^[0-9]*[0-9](|\\.[0-9]*[0-9]|,[0-9]*[0-9])?$", ErrorMessage = "nur Ziffern zulässig")]
             [StringLength(4, ErrorMessage = "4 Zeichen erforderlich", MinimumLength = 4)]
             public string PLZ_AUT
             {
@@ -1004,7 +1004,7 @@ namespace PhotoCenter
 
             private string m_PLZLief;
             [Required(ErrorMessage = "Eingabe erforderlich")]
-            [RegularExpression("^[0-9]*[0-9](|.[0-9]*[0-9]|,[0-9]*[0-9])?$", ErrorMessage = "nur Ziffern zulässig")]
+            [RegularExpression("^[0-9]*[0-9](|\\.[0-9]*[0-9]|,[0-9]*[0-9])?$", ErrorMessage = "nur Ziffern zulässig")]
             [StringLength(5, ErrorMessage = "5 Zeichen erforderlich", MinimumLength = 5)]
             public string PLZLief
             {
@@ -1024,7 +1024,7 @@ namespace PhotoCenter
             /// the last setter used decides the stored value.
             /// </summary>
             [Required(ErrorMessage = "Eingabe erforderlich")]
-            [RegularExpression("^[0-9]*[0-9](|.[0-9]*[0-9]|,[0-9]*[0-9])?$", ErrorMessage = "nur Ziffern zulässig")]
+            [RegularExpression("^[0-9]*[0-9](|\\.[0-9]*[0-9]|,[0-9]*[0-9])?$", ErrorMessage = "nur Ziffern zulässig")]
             [StringLength(4, ErrorMessage = "4 Zeichen erforderlich", MinimumLength = 4)]
             public string PLZLief_AUT
             {

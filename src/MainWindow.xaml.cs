@@ -276,10 +276,8 @@ namespace PhotoCenter
             str = str.Replace("‚", "_");
             str = str.Replace("–", "_");
 
-            // Inside the class, " -_" is a range from space to underscore. So besides letters,
-            // digits and the dot, all characters in that range (for example "!", "/" and ":") pass
-            // unchanged. Everything else becomes "_".
-            System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex("[^a-zA-Z0-9 -_.]");
+            // Letters, digits, space, "-", "_" and "." pass unchanged. Everything else becomes "_".
+            System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex("[^a-zA-Z0-9 \\-_.]");
             str = rgx.Replace(str, "_");
             
             return str;
@@ -475,6 +473,7 @@ namespace PhotoCenter
                                     var encoder = new PngBitmapEncoder();
                                     encoder.Frames.Add(BitmapFrame.Create(croppedBitmap));
                                     encoder.Save(memStr);
+                                    memStr.Position = 0;
 
                                     System.Drawing.Image image = System.Drawing.Image.FromStream(memStr);
 
@@ -508,6 +507,7 @@ namespace PhotoCenter
                                     using (System.IO.MemoryStream memStrBMP = new System.IO.MemoryStream())
                                     {
                                         bmp.Save(memStrBMP, System.Drawing.Imaging.ImageFormat.Png);
+                                        memStrBMP.Position = 0;
 
                                         BitmapImage bi3 = new BitmapImage();
                                         bi3.BeginInit();
@@ -525,6 +525,7 @@ namespace PhotoCenter
                                     image.Dispose();
                                     bmp.Dispose();
                                     GrPhoto.Dispose();
+                                    imgAttributes.Dispose();
                                 }
                             }
                             else
