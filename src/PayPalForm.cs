@@ -1,7 +1,7 @@
 namespace PhotoCenter
 {
     /// <summary>
-    /// Named by a using static in MainWindow.2.xaml.cs, which calls none of its members.
+    /// Named by a using static in MainWindow.ImageDataAndCustomer.cs, which calls none of its members.
     /// </summary>
     public static class PayPalForm
     {
