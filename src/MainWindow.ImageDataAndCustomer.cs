@@ -20,7 +20,6 @@ using System.ComponentModel.DataAnnotations;
 using static PhotoCenter.MainWindow.ImageData;
 using static System.Net.WebRequestMethods;
 using System.Threading;
-using static PhotoCenter.PayPalForm;
 using Monitor = System.Threading.Monitor;
 using System.Windows.Forms.VisualStyles;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.Window;
