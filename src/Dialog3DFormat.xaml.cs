@@ -64,7 +64,7 @@ namespace PhotoCenter
                 {
                     // The path is stored only once the image has loaded, so after a failure path
                     // and preview both keep the previous image.
-                    using (FileStream is1 = new FileStream(
+                    using (FileStream stream = new FileStream(
                         openFileDlg.FileName,
                         FileMode.Open,
                         FileAccess.Read))
@@ -74,10 +74,10 @@ namespace PhotoCenter
                         // OnLoad decodes the whole file during EndInit, so the image stays valid
                         // after the using block closes the stream and the file is not kept locked.
                         image.CacheOption = BitmapCacheOption.OnLoad;
-                        image.StreamSource = is1;
+                        image.StreamSource = stream;
                         image.EndInit();
 
-                        ImageLeft.Source = image as ImageSource;
+                        ImageLeft.Source = image;
                     }
                     m_theFileLeft = openFileDlg.FileName;
                     UpdateControls();
@@ -101,7 +101,7 @@ namespace PhotoCenter
                 if (openFileDlg.ShowDialog().Value)
                 {
                     // As on the left side, the path is stored only once the image has loaded.
-                    using (FileStream is1 = new FileStream(
+                    using (FileStream stream = new FileStream(
                         openFileDlg.FileName,
                         FileMode.Open,
                         FileAccess.Read))
@@ -109,10 +109,10 @@ namespace PhotoCenter
                         var image = new BitmapImage();
                         image.BeginInit();
                         image.CacheOption = BitmapCacheOption.OnLoad;
-                        image.StreamSource = is1;
+                        image.StreamSource = stream;
                         image.EndInit();
 
-                        ImageRight.Source = image as ImageSource;
+                        ImageRight.Source = image;
                     }
                     m_theFileRight = openFileDlg.FileName;
                     UpdateControls();
