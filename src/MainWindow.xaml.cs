@@ -321,7 +321,7 @@ namespace PhotoCenter
                 bool landscape = m_ImageList[m_nID].ImageSize.Width >= m_ImageList[m_nID].ImageSize.Height;
                 if (m_ImageList[m_nID].IsCroppingPossible)
                 {
-                    if (m_ImageList[m_nID].ImageSize.Width >= m_ImageList[m_nID].ImageSize.Height)
+                    if (landscape)
                     {
                         if (scale > ratio)
                         {
@@ -414,10 +414,10 @@ namespace PhotoCenter
                     {
                         var croppedPixelHeight = 0;
                         if (landscape)
-                            croppedPixelHeight = Convert.ToInt32(Convert.ToDouble(bitmap.PixelHeight) * scale);
+                            croppedPixelHeight = Convert.ToInt32(bitmap.PixelHeight * scale);
                         else
-                            croppedPixelHeight = Convert.ToInt32(Convert.ToDouble(bitmap.PixelHeight) / scale);
-                        int lastCroppedX = (bitmap.PixelWidth - croppedPixelHeight) / 2; ;
+                            croppedPixelHeight = Convert.ToInt32(bitmap.PixelHeight / scale);
+                        int lastCroppedX = (bitmap.PixelWidth - croppedPixelHeight) / 2;
                         // Maps SectionPosition.X from -10..10 onto 0..20 tenths of the margin.
                         // Example: PixelWidth 400, PixelHeight 200, landscape, scale 1.5 gives a
                         // crop width of 300 and a margin of 50. X = -10 gives x 0, X = 0 gives 50
@@ -431,10 +431,10 @@ namespace PhotoCenter
                     {
                         var croppedPixelWidth = 0;
                         if (landscape)
-                            croppedPixelWidth = Convert.ToInt32(Convert.ToDouble(bitmap.PixelWidth) / scale);
+                            croppedPixelWidth = Convert.ToInt32(bitmap.PixelWidth / scale);
                         else
-                            croppedPixelWidth = Convert.ToInt32(Convert.ToDouble(bitmap.PixelWidth) * scale);
-                        int lastCroppedY = (bitmap.PixelHeight - croppedPixelWidth) / 2; ;
+                            croppedPixelWidth = Convert.ToInt32(bitmap.PixelWidth * scale);
+                        int lastCroppedY = (bitmap.PixelHeight - croppedPixelWidth) / 2;
                         // Y is mirrored against X: Y = 10 gives 0 (top edge) and Y = -10 gives
                         // twice the margin (bottom edge).
                         int posY = Math.Abs(10 - Convert.ToInt32(m_ImageList[m_nID].SectionPosition.Y));
@@ -481,7 +481,7 @@ namespace PhotoCenter
                                     // Rows are the input R, G, B, A and the constant term, columns
                                     // are the outputs. Alpha passes unchanged and there is no
                                     // translation.
-                                    float[][] ptsArray =
+                                    float[][] sepiaMatrixRows =
                                     {
                                 new float[]{0.393f, 0.349f, 0.272f, 0, 0},
                                 new float[]{0.769f, 0.686f, 0.534f, 0, 0},
@@ -489,7 +489,7 @@ namespace PhotoCenter
                                 new float[]{0, 0, 0, 1, 0},
                                 new float[]{0, 0, 0, 0, 1}
                             };
-                                    System.Drawing.Imaging.ColorMatrix clrMatrix = new System.Drawing.Imaging.ColorMatrix(ptsArray);
+                                    System.Drawing.Imaging.ColorMatrix clrMatrix = new System.Drawing.Imaging.ColorMatrix(sepiaMatrixRows);
                                     System.Drawing.Imaging.ImageAttributes imgAttributes = new System.Drawing.Imaging.ImageAttributes();
                                     imgAttributes.SetColorMatrix(clrMatrix, System.Drawing.Imaging.ColorMatrixFlag.Default, System.Drawing.Imaging.ColorAdjustType.Bitmap);
 
@@ -509,15 +509,15 @@ namespace PhotoCenter
                                         bmp.Save(memStrBMP, System.Drawing.Imaging.ImageFormat.Png);
                                         memStrBMP.Position = 0;
 
-                                        BitmapImage bi3 = new BitmapImage();
-                                        bi3.BeginInit();
+                                        BitmapImage sepiaImage = new BitmapImage();
+                                        sepiaImage.BeginInit();
                                         // The sepia preview is decoded at 240 pixels wide,
                                         // narrower than the 400 used for the plain preview.
-                                        bi3.DecodePixelWidth = 240;
-                                        bi3.CacheOption = BitmapCacheOption.OnLoad;
-                                        bi3.StreamSource = memStrBMP;
-                                        bi3.EndInit();
-                                        bsNew.ImageSource = bi3;
+                                        sepiaImage.DecodePixelWidth = 240;
+                                        sepiaImage.CacheOption = BitmapCacheOption.OnLoad;
+                                        sepiaImage.StreamSource = memStrBMP;
+                                        sepiaImage.EndInit();
+                                        bsNew.ImageSource = sepiaImage;
                                     }
                                     // These objects are created outside any using block and are
                                     // only disposed here, so an exception before this point leaves
@@ -532,7 +532,6 @@ namespace PhotoCenter
                                 bsNew.ImageSource = croppedBitmap;
                         }
                         RectPrintPreview.Fill = bsNew;
-                        croppedBitmap = null;
                     }
                     else
                     {
@@ -557,7 +556,6 @@ namespace PhotoCenter
                             bsNew.ImageSource = croppedBitmap;
                         }
                         RectPrintPreview.Fill = bsNew;
-                        croppedBitmap = null;
                     }
                 }              
             }
