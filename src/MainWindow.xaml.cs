@@ -229,12 +229,11 @@ namespace PhotoCenter
         }
 
         // Umlaute im Namen ersetzen
-        private string UmlauteErsetzen(string strIn)
+        private string UmlauteErsetzen(string str)
         {
             // The explicit replacements run before the regex so that known characters get readable
             // substitutes instead of "_". Example: "Müller & Söhne" becomes "Mueller _und_
             // Soehne".
-            string str = strIn;
             str = str.Replace("ä", "ae");
             str = str.Replace("ö", "oe");
             str = str.Replace("ü", "ue");
@@ -254,7 +253,6 @@ namespace PhotoCenter
             str = str.Replace("#", "_");
             str = str.Replace("&", "_und_");
             str = str.Replace("@", "at");
-            str = str.Replace("±", "_");
             str = str.Replace("±", "_");
             str = str.Replace("´", "");
             str = str.Replace("“", "");
