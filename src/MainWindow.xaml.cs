@@ -43,7 +43,7 @@ namespace PhotoCenter
         // Stays false until a basket line is selected: the sliders' ValueChanged fires while the
         // XAML loads, and SetVerschnitt reads m_ImageList[m_nID].
         private bool m_bUpdateWarenkorb = false;
-        private string m_strConnectionGroupName = "";
+        private string m_strUploadTarget = "";
         private string m_strOrderID = "";
 
         private List<MyPrice> m_PriceList = new List<MyPrice>();
@@ -197,7 +197,7 @@ namespace PhotoCenter
             {
                 strLog = "Auftrag " + m_strOrderID + "\r\n";
                 strLog = strLog + TextVersionInfo.Text + "\r\n";
-                strLog = strLog + "Server: " + m_strConnectionGroupName + "\r\n";
+                strLog = strLog + "Server: " + m_strUploadTarget + "\r\n";
                 strLog = strLog + "***\r\n";
                 // Every child must be a TextBlock. Any other element throws an
                 // InvalidCastException, and the catch then returns only the text gathered up to
@@ -881,7 +881,7 @@ namespace PhotoCenter
             m_strOrderID = DateTime.Now.ToString("yyyyMMdd_HHmmss") + "_" + UmlauteErsetzen(m_Customer.LastName);
             string strHost = TextServer.Text;
             string strPort = TextPort.Text;
-            m_strConnectionGroupName = ConfigurationManager.AppSettings["SftpUser"] + "@" + strHost + ":" + strPort + ConfigurationManager.AppSettings["SftpFolder"];
+            m_strUploadTarget = ConfigurationManager.AppSettings["SftpUser"] + "@" + strHost + ":" + strPort + ConfigurationManager.AppSettings["SftpFolder"];
 
             SetTabsEnabled(false);
             ButtonBestellen.Visibility = ButtonOrderSaveLocal.Visibility = ButtonNeueBestellung.Visibility = Visibility.Hidden;
@@ -900,7 +900,7 @@ namespace PhotoCenter
         {
             try
             {
-                Dispatcher.Invoke(() => AddUploadInfo("Verbinde mit " + m_strConnectionGroupName));
+                Dispatcher.Invoke(() => AddUploadInfo("Verbinde mit " + m_strUploadTarget));
                 using (SftpClient client = new SftpClient(strHost, int.Parse(strPort), ConfigurationManager.AppSettings["SftpUser"], ConfigurationManager.AppSettings["SftpPassword"]))
                 {
                     client.Connect();
@@ -967,7 +967,7 @@ namespace PhotoCenter
 
             m_strOrderID = DateTime.Now.ToString("yyyyMMdd_HHmmss") + "_" + UmlauteErsetzen(m_Customer.LastName);
             string strFolder = System.IO.Path.Combine(folderDlg.SelectedPath, m_strOrderID);
-            m_strConnectionGroupName = strFolder;
+            m_strUploadTarget = strFolder;
             PanelUploadInfo.Children.Clear();
             try
             {
