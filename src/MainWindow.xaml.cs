@@ -834,7 +834,7 @@ namespace PhotoCenter
 
             public Stream Open()
             {
-                return SourceFile != null ? (Stream)File.OpenRead(SourceFile) : new MemoryStream(Data);
+                return SourceFile != null ? File.OpenRead(SourceFile) : new MemoryStream(Data);
             }
         }
 
